@@ -12,7 +12,7 @@ namespace Microsoft.WindowsAPICodePack.Shell
 {
     public class ShellObject
     {
-        private ShellObject(string path)
+        internal ShellObject(string path)
         {
             Properties = new ShellProperties(path);
         }
@@ -86,7 +86,7 @@ namespace Microsoft.WindowsAPICodePack.Shell
                 .SelectMany(f => Directory.EnumerateFiles(Path.GetFullPath(f), "*", SearchOption.AllDirectories))
                 .Distinct(StringComparer.OrdinalIgnoreCase)
                 .Where(condition.Matches)
-                .Select(ShellObject.FromParsingName)
+                .Select(path => new ShellObject(path))
                 .GetEnumerator();
         }
 
