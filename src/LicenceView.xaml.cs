@@ -420,7 +420,10 @@ namespace AlvoTec
            get { return dirList; }
            set
            {
-               dirList.Add(value.ToString());
+               // The contents are replaced, not the list, because every SearchedFolder shares it.
+               List<string> dirs = value.ToList();
+               dirList.Clear();
+               dirs.ForEach(dirList.Add);
                this.NotifyPropertyChanged("DirList");
            }
        }
