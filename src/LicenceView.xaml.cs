@@ -293,6 +293,7 @@ namespace AlvoTec
                t.Start(new AddAuthorParams(author, array, this, myCombo.SelectedIndex));
            }
        }
+       private static readonly object authorFilesLock = new object();
        public static void DoWork(object data)
        {
            AddAuthorParams pr = (AddAuthorParams)data;
@@ -341,13 +342,17 @@ namespace AlvoTec
                ObservableCollection<string> newfiles = new ObservableCollection<string>();
                // A copy with the new file is assigned through the setter, so AuthorFolder is
                // rebuilt once for every dropped file. The file is appended even if its tag write
-               // failed. A file already listed is added again.
-               foreach (string p in pr.CD.fvm.CurrentSearchedFolder[pr.SelectedIdx].AuthorFiles)
+               // failed. A file already listed is added again. The lock keeps another drop's
+               // worker from assigning its copy in between, which would lose one of the files.
+               lock (authorFilesLock)
                {
-                   newfiles.Add(p);
+                   foreach (string p in pr.CD.fvm.CurrentSearchedFolder[pr.SelectedIdx].AuthorFiles)
+                   {
+                       newfiles.Add(p);
+                   }
+                   newfiles.Add(x);
+                   pr.CD.fvm.CurrentSearchedFolder[pr.SelectedIdx].AuthorFiles = newfiles;
                }
-               newfiles.Add(x);
-               pr.CD.fvm.CurrentSearchedFolder[pr.SelectedIdx].AuthorFiles = newfiles;
            }
        }
 
