@@ -336,6 +336,7 @@ namespace AlvoTec
                        //だめなら仕方がないかどうか・・・
                    }
                    pw.Close();
+                   so.Dispose();
                }
 
                //applyを待たずにリストボックスのみ更新、ただSetValue経由じゃないと落ちる
@@ -484,7 +485,9 @@ namespace AlvoTec
                    // Full paths are kept because the AuthorFiles setter matches items by exact
                    // ItemPathDisplay.
                    newfiles.Add(child2.Properties.System.ItemPathDisplay.Value);
+                   child2.Dispose();
                }
+               sf.Dispose();
                AuthorFiles = newfiles;
 
 

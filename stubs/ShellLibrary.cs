@@ -10,7 +10,7 @@ using Microsoft.WindowsAPICodePack.Shell.PropertySystem;
 
 namespace Microsoft.WindowsAPICodePack.Shell
 {
-    public class ShellObject
+    public class ShellObject : IDisposable
     {
         internal ShellObject(string path)
         {
@@ -23,6 +23,11 @@ namespace Microsoft.WindowsAPICodePack.Shell
         }
 
         public ShellProperties Properties { get; private set; }
+
+        // A shell object here is only a path, so there is nothing to release.
+        public void Dispose()
+        {
+        }
     }
 
     public enum SearchConditionOperation
