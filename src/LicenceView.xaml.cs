@@ -231,6 +231,7 @@ namespace AlvoTec
     public partial class ClipDrop : Window
     {
         private FolderViewModel fvm;
+        private static readonly object authorFilesLock = new object();
         /// <summary>
         /// While true, Closing is cancelled and the window can only be hidden. The owner must set
         /// this to false before it can really close.
@@ -293,7 +294,6 @@ namespace AlvoTec
                t.Start(new AddAuthorParams(author, array, this, myCombo.SelectedIndex));
            }
        }
-       private static readonly object authorFilesLock = new object();
        public static void DoWork(object data)
        {
            AddAuthorParams pr = (AddAuthorParams)data;
