@@ -473,19 +473,17 @@ namespace AlvoTec
            set { 
                authorName = value;
                
-               string[] ar = dirList.ToArray();
-
-               var sc2 = SearchConditionFactory.CreateLeafCondition(SystemProperties.System.Author, authorName, SearchConditionOperation.Equal);
+               var authorCondition = SearchConditionFactory.CreateLeafCondition(SystemProperties.System.Author, authorName, SearchConditionOperation.Equal);
 
                if (authorFolder != null) authorFolder.Dispose();
-               ShellSearchFolder sf = new ShellSearchFolder(sc2, ar);
+               ShellSearchFolder sf = new ShellSearchFolder(authorCondition, dirList.ToArray());
                ObservableCollection<string> newfiles = new ObservableCollection<string>();
-               foreach (ShellObject child2 in sf)
+               foreach (ShellObject child in sf)
                {
                    // Full paths are kept because the AuthorFiles setter matches items by exact
                    // ItemPathDisplay.
-                   newfiles.Add(child2.Properties.System.ItemPathDisplay.Value);
-                   child2.Dispose();
+                   newfiles.Add(child.Properties.System.ItemPathDisplay.Value);
+                   child.Dispose();
                }
                sf.Dispose();
                AuthorFiles = newfiles;
