@@ -501,14 +501,14 @@ namespace AlvoTec
 
                // An OR of exact-path matches, so the folder shows exactly the listed files,
                // including ones whose new author tag is not indexed yet.
-               List<SearchCondition> a = new List<SearchCondition>();
+               List<SearchCondition> pathConditions = new List<SearchCondition>();
                foreach (string x in authorFiles)
                {
-                   a.Add(SearchConditionFactory.CreateLeafCondition(SystemProperties.System.ItemPathDisplay, x, SearchConditionOperation.Equal));
+                   pathConditions.Add(SearchConditionFactory.CreateLeafCondition(SystemProperties.System.ItemPathDisplay, x, SearchConditionOperation.Equal));
                }
-               SearchCondition s = SearchConditionFactory.CreateAndOrCondition(SearchConditionType.Or, true, a.ToArray());
+               SearchCondition anyPath = SearchConditionFactory.CreateAndOrCondition(SearchConditionType.Or, true, pathConditions.ToArray());
                if (authorFolder != null) authorFolder.Dispose();
-               AuthorFolder = new ShellSearchFolder(s, dirList.ToArray());
+               AuthorFolder = new ShellSearchFolder(anyPath, dirList.ToArray());
 
 
                this.NotifyPropertyChanged("AuthorFiles");
